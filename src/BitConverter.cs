@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace VTBitConverter
+{
+    public static class BitConverter
+    {
+        /// <summary>
+        /// Bytes come out in the machine's native order, matching System.BitConverter rather than a
+        /// fixed network order.
+        /// </summary>
+        public static unsafe void GetBytes(int value, byte[] buffer, int startIdx)
+        {
+            if (buffer.Length - startIdx < 4)
+            {
+                throw new ArgumentException("The provided buffer and startIdx do not leave enough room for the bytes!  We need room for 4 bytes.");
+            }
+            fixed (byte* ptr = &BitConverter.converterBuffer_4[0])
+            {
+                byte* ptr2 = ptr;
+                *(int*)ptr2 = value;
+            }
+            Buffer.BlockCopy(BitConverter.converterBuffer_4, 0, buffer, startIdx, 4);
+        }
+
+        public static unsafe void GetBytes(float value, byte[] buffer, int startIdx)
+        {
+            // Reinterprets the float's bits instead of converting its value, so 1.0f is written as
+            // the int 0x3F800000.
+            BitConverter.GetBytes(*(int*)(&value), buffer, startIdx);
+        }
+
+        public static unsafe void GetBytes(long value, byte[] buffer, int startIdx)
+        {
+            if (buffer.Length - startIdx < 8)
+            {
+                throw new ArgumentException("The provided buffer and startIdx do not leave enough room for the bytes!  We need room for 8 bytes.");
+            }
+            fixed (byte* ptr = &BitConverter.converterBuffer_8[0])
+            {
+                byte* ptr2 = ptr;
+                *(long*)ptr2 = value;
+            }
+            Buffer.BlockCopy(BitConverter.converterBuffer_8, 0, buffer, startIdx, 8);
+        }
+
+        public static unsafe void GetBytes(double value, byte[] buffer, int startIdx)
+        {
+            BitConverter.GetBytes(*(long*)(&value), buffer, startIdx);
+        }
+
+        public static void GetBytes(ulong value, byte[] buffer, int startIdx)
+        {
+            // The cast keeps the bit pattern, so values above long.MaxValue are written unchanged.
+            BitConverter.GetBytes((long)value, buffer, startIdx);
+        }
+
+        public static int GetNetConnectionID(byte[] buffer, int startIdx)
+        {
+            string location = System.Reflection.Assembly.GetCallingAssembly().Location;
+            return BitConverter.GetNetConnectionID(buffer, startIdx, location);
+        }
+
+        public static int GetNetConnectionID(byte[] buffer, int startIdx, string assyPath)
+        {
+            // The first 4 bytes at startIdx act as the key; a key of zero makes the modulo throw
+            // DivideByZeroException.
+            int num = System.BitConverter.ToInt32(buffer, startIdx);
+            int num2 = 0;
+            // A missing file yields 0 rather than an error.
+            if (File.Exists(assyPath))
+            {
+                using (FileStream fileStream = File.Open(assyPath, FileMode.Open, FileAccess.Read))
+                {
+                    using (BinaryReader binaryReader = new BinaryReader(fileStream))
+                    {
+                        while (fileStream.CanRead)
+                        {
+                            try
+                            {
+                                // Trailing bytes that do not fill an int are ignored. A remainder
+                                // takes the sign of the word, so -10 % 3 is -1, and the sum wraps
+                                // silently on overflow.
+                                int num3 = binaryReader.ReadInt32() % num;
+                                num2 += num3;
+                            }
+                            catch (EndOfStreamException)
+                            {
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+            return num2;
+        }
+
+        public static int[] GetNetConnectionID2(byte[] buffer, int startIdx)
+        {
+            string location = System.Reflection.Assembly.GetCallingAssembly().Location;
+            return BitConverter.GetNetConnectionID2(buffer, startIdx, location);
+        }
+
+        public static int[] GetNetConnectionID2(byte[] buffer, int startIdx, string assyPath)
+        {
+            int num = System.BitConverter.ToInt32(buffer, startIdx);
+            byte[] array = null;
+            using (HMAC hmac = HMAC.Create())
+            {
+                // Unlike GetNetConnectionID, a missing file throws here.
+                using (FileStream fileStream = File.OpenRead(assyPath))
+                {
+                    hmac.Key = System.BitConverter.GetBytes(num);
+                    array = hmac.ComputeHash(fileStream);
+                }
+            }
+            // Five ints use the first 20 bytes of the hash, so the HMAC must produce at least that
+            // many.
+            int[] array2 = new int[5];
+            for (int i = 0; i < array2.Length; i++)
+            {
+                array2[i] = System.BitConverter.ToInt32(array, i * sizeof(int));
+            }
+            return array2;
+        }
+
+        private static byte[] converterBuffer_4 = new byte[4];
+
+        private static byte[] converterBuffer_8 = new byte[8];
+    }
+}
