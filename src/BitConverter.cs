@@ -16,12 +16,15 @@ namespace VTBitConverter
             {
                 throw new ArgumentException("The provided buffer and startIdx do not leave enough room for the bytes!  We need room for 4 bytes.");
             }
-            fixed (byte* ptr = &BitConverter.converterBuffer_4[0])
+            lock (BitConverter.converterBuffer_4)
             {
-                byte* ptr2 = ptr;
-                *(int*)ptr2 = value;
+                fixed (byte* ptr = &BitConverter.converterBuffer_4[0])
+                {
+                    byte* ptr2 = ptr;
+                    *(int*)ptr2 = value;
+                }
+                Buffer.BlockCopy(BitConverter.converterBuffer_4, 0, buffer, startIdx, 4);
             }
-            Buffer.BlockCopy(BitConverter.converterBuffer_4, 0, buffer, startIdx, 4);
         }
 
         public static unsafe void GetBytes(float value, byte[] buffer, int startIdx)
@@ -37,12 +40,15 @@ namespace VTBitConverter
             {
                 throw new ArgumentException("The provided buffer and startIdx do not leave enough room for the bytes!  We need room for 8 bytes.");
             }
-            fixed (byte* ptr = &BitConverter.converterBuffer_8[0])
+            lock (BitConverter.converterBuffer_8)
             {
-                byte* ptr2 = ptr;
-                *(long*)ptr2 = value;
+                fixed (byte* ptr = &BitConverter.converterBuffer_8[0])
+                {
+                    byte* ptr2 = ptr;
+                    *(long*)ptr2 = value;
+                }
+                Buffer.BlockCopy(BitConverter.converterBuffer_8, 0, buffer, startIdx, 8);
             }
-            Buffer.BlockCopy(BitConverter.converterBuffer_8, 0, buffer, startIdx, 8);
         }
 
         public static unsafe void GetBytes(double value, byte[] buffer, int startIdx)

@@ -38,6 +38,22 @@ namespace VTBitConverter.Tests
         }
 
         [Fact]
+        public void ConcurrentCallsKeepTheirOwnBytes()
+        {
+            System.Threading.Tasks.Parallel.For(0, 2, t =>
+            {
+                byte[] buffer = new byte[8];
+                for (int i = 0; i < 100000; i++)
+                {
+                    BitConverter.GetBytes(t, buffer, 0);
+                    Assert.Equal(t, buffer[0]);
+                    BitConverter.GetBytes((long)t, buffer, 0);
+                    Assert.Equal(t, buffer[0]);
+                }
+            });
+        }
+
+        [Fact]
         public void TooLittleRoomThrows()
         {
             Assert.Throws<ArgumentException>(() => BitConverter.GetBytes(1, new byte[5], 2));
