@@ -20,8 +20,7 @@ namespace VTBitConverter
             {
                 fixed (byte* ptr = &BitConverter.converterBuffer_4[0])
                 {
-                    byte* ptr2 = ptr;
-                    *(int*)ptr2 = value;
+                    *(int*)ptr = value;
                 }
                 Buffer.BlockCopy(BitConverter.converterBuffer_4, 0, buffer, startIdx, 4);
             }
@@ -44,8 +43,7 @@ namespace VTBitConverter
             {
                 fixed (byte* ptr = &BitConverter.converterBuffer_8[0])
                 {
-                    byte* ptr2 = ptr;
-                    *(long*)ptr2 = value;
+                    *(long*)ptr = value;
                 }
                 Buffer.BlockCopy(BitConverter.converterBuffer_8, 0, buffer, startIdx, 8);
             }
@@ -64,8 +62,7 @@ namespace VTBitConverter
 
         public static int GetNetConnectionID(byte[] buffer, int startIdx)
         {
-            string location = System.Reflection.Assembly.GetCallingAssembly().Location;
-            return BitConverter.GetNetConnectionID(buffer, startIdx, location);
+            return BitConverter.GetNetConnectionID(buffer, startIdx, System.Reflection.Assembly.GetCallingAssembly().Location);
         }
 
         public static int GetNetConnectionID(byte[] buffer, int startIdx, string assyPath)
@@ -88,8 +85,7 @@ namespace VTBitConverter
                                 // Trailing bytes that do not fill an int are ignored. A remainder
                                 // takes the sign of the word, so -10 % 3 is -1, and the sum wraps
                                 // silently on overflow.
-                                int num3 = binaryReader.ReadInt32() % num;
-                                num2 += num3;
+                                num2 += binaryReader.ReadInt32() % num;
                             }
                             catch (EndOfStreamException)
                             {
@@ -104,14 +100,13 @@ namespace VTBitConverter
 
         public static int[] GetNetConnectionID2(byte[] buffer, int startIdx)
         {
-            string location = System.Reflection.Assembly.GetCallingAssembly().Location;
-            return BitConverter.GetNetConnectionID2(buffer, startIdx, location);
+            return BitConverter.GetNetConnectionID2(buffer, startIdx, System.Reflection.Assembly.GetCallingAssembly().Location);
         }
 
         public static int[] GetNetConnectionID2(byte[] buffer, int startIdx, string assyPath)
         {
             int num = System.BitConverter.ToInt32(buffer, startIdx);
-            byte[] array = null;
+            byte[] array;
             using (HMAC hmac = HMAC.Create())
             {
                 // Unlike GetNetConnectionID, a missing file throws here.
