@@ -69,8 +69,8 @@ namespace VTBitConverter
         {
             // The first 4 bytes at startIdx act as the key; a key of zero makes the modulo throw
             // DivideByZeroException.
-            int num = System.BitConverter.ToInt32(buffer, startIdx);
-            int num2 = 0;
+            int key = System.BitConverter.ToInt32(buffer, startIdx);
+            int sum = 0;
             // A missing file yields 0 rather than an error.
             if (File.Exists(assyPath))
             {
@@ -85,7 +85,7 @@ namespace VTBitConverter
                                 // Trailing bytes that do not fill an int are ignored. A remainder
                                 // takes the sign of the word, so -10 % 3 is -1, and the sum wraps
                                 // silently on overflow.
-                                num2 += binaryReader.ReadInt32() % num;
+                                sum += binaryReader.ReadInt32() % key;
                             }
                             catch (EndOfStreamException)
                             {
@@ -95,7 +95,7 @@ namespace VTBitConverter
                     }
                 }
             }
-            return num2;
+            return sum;
         }
 
         public static int[] GetNetConnectionID2(byte[] buffer, int startIdx)
@@ -105,25 +105,25 @@ namespace VTBitConverter
 
         public static int[] GetNetConnectionID2(byte[] buffer, int startIdx, string assyPath)
         {
-            int num = System.BitConverter.ToInt32(buffer, startIdx);
-            byte[] array;
+            int key = System.BitConverter.ToInt32(buffer, startIdx);
+            byte[] hash;
             using (HMAC hmac = HMAC.Create())
             {
                 // Unlike GetNetConnectionID, a missing file throws here.
                 using (FileStream fileStream = File.OpenRead(assyPath))
                 {
-                    hmac.Key = System.BitConverter.GetBytes(num);
-                    array = hmac.ComputeHash(fileStream);
+                    hmac.Key = System.BitConverter.GetBytes(key);
+                    hash = hmac.ComputeHash(fileStream);
                 }
             }
             // Five ints use the first 20 bytes of the hash, so the HMAC must produce at least that
             // many.
-            int[] array2 = new int[5];
-            for (int i = 0; i < array2.Length; i++)
+            int[] ids = new int[5];
+            for (int i = 0; i < ids.Length; i++)
             {
-                array2[i] = System.BitConverter.ToInt32(array, i * sizeof(int));
+                ids[i] = System.BitConverter.ToInt32(hash, i * sizeof(int));
             }
-            return array2;
+            return ids;
         }
 
         private static byte[] converterBuffer_4 = new byte[4];
